@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Imaging;
 using System.Windows;
@@ -5,16 +6,19 @@ using System.Windows.Controls;
 
 namespace PhotoLightLib {
     /// <summary>
-    /// Only measures brightness; the picture itself is returned unchanged.
+    /// Stretches brightness: each pixel's V is spread from the darkest to the brightest onto the
+    /// full 0-1 range, alpha kept. A picture whose V is all one value stays as it is.
     /// </summary>
     public class AutoFilter : Filter {
 
         /// <summary>
-        /// Filled with one V value (0-1) per pixel, column by column, and replaced on every Apply.
+        /// Filled with one V value (0-1) per pixel, column by column, then sorted; replaced on every
+        /// Apply.
         /// </summary>
         private double[] hsvDoubleValArr;
 
         public override WriteableBitmap Apply(WriteableBitmap bmp) {
+            oldBitmap = bmp.Clone();
             RGBSpace[,] rgblistarray = new RGBSpace[bmp.PixelWidth, bmp.PixelHeight]; // for RGB
             HSVSpace[,] hsvlistarray = new HSVSpace[bmp.PixelWidth, bmp.PixelHeight]; // for HSV
             hsvDoubleValArr = new double[bmp.PixelWidth * bmp.PixelHeight];
@@ -29,6 +33,18 @@ namespace PhotoLightLib {
                     // Index i*height+j flattens column i, row j; a 4x3 picture puts (1,2) at index
                     // 5.
                     hsvDoubleValArr[(i * bmp.PixelHeight) + j] = hsvlistarray[i, j].V; // 2D'li arraye girip tek bir array halinde topluyorum(sorting için)
+                }
+            }
+
+            Array.Sort(hsvDoubleValArr);
+            double darkest = hsvDoubleValArr[0], brightest = hsvDoubleValArr[hsvDoubleValArr.Length - 1];
+            if (brightest > darkest) {
+                for (int i = 0; i < bmp.PixelWidth; i++) {
+                    for (int j = 0; j < bmp.PixelHeight; j++) {
+                        hsvlistarray[i, j].V = (hsvlistarray[i, j].V - darkest) / (brightest - darkest);
+                        RGBSpace rgb = hsvlistarray[i, j].ConvertToRGB();
+                        bmp.Pixels[j * bmp.PixelWidth + i] = (bmp.GetPixel(i, j).A << 24) | (rgb.R << 16) | (rgb.G << 8) | rgb.B;
+                    }
                 }
             }
 

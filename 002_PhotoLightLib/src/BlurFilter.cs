@@ -9,6 +9,7 @@ namespace PhotoLightLib {
     /// </summary>
     public class BlurFilter : Filter {
         public override WriteableBitmap Apply(WriteableBitmap bmp) { // WriteableBitmapEx kütüphanesindeki gaussian blur kernelini kullanıyor
+            oldBitmap = bmp.Clone();
             // Uses the library's 5x5 Gaussian kernel and returns a new bitmap.
             bmp = bmp.Convolute(WriteableBitmapExtensions.KernelGaussianBlur5x5);
             return base.Apply(bmp);

@@ -10,6 +10,7 @@ namespace PhotoLightLib {
     /// </summary>
     public class BrightnessFilter : Filter {
         public override WriteableBitmap Apply(WriteableBitmap bmp) {
+            oldBitmap = bmp.Clone();
             // Added straight to each channel, so diff 40 turns R 230 into 270, clamped to 255.
             int _bright = diff;
 

@@ -11,6 +11,7 @@ namespace PhotoLightLib {
     /// </summary>
     public class ContrastFilter : Filter {
         public override WriteableBitmap Apply(WriteableBitmap bmp) {
+            oldBitmap = bmp.Clone();
             // Diff is read as a percentage, so 50 gives 0.5, and -100 gives 0, which makes every
             // pixel flat grey.
             float norm_offset = diff / 100.0f; // ekrandan aldırdığımız değeri yüzdeye çeviriyoruz

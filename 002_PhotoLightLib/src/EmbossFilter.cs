@@ -6,6 +6,7 @@ using System.Windows;
 namespace PhotoLightLib {
     public class EmbossFilter : Filter {
         public override WriteableBitmap Apply(WriteableBitmap bmp) {
+            oldBitmap = bmp.Clone();
             // Weights add to 1, so flat areas keep their colour while edges along the diagonal get
             // lightened or darkened.
             kernel = new int[,] {

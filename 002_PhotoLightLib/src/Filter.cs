@@ -10,8 +10,8 @@ namespace PhotoLightLib {
     public abstract class Filter : IFilter {
 
         /// <summary>
-        /// Undo hands this back, but no Apply here ever assigns it, so Undo returns null until
-        /// something sets it.
+        /// The bitmap as it was before the last Apply, which Undo hands back; null until the first
+        /// Apply.
         /// </summary>
         protected WriteableBitmap oldBitmap;
         /// <summary>

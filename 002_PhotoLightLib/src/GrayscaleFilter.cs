@@ -12,6 +12,7 @@ namespace PhotoLightLib {
         /// Changes the pixels in place and keeps alpha.
         /// </summary>
         public override WriteableBitmap Apply(WriteableBitmap bmp) {
+            oldBitmap = bmp.Clone();
             // Grayscale renk formatı = 30% red + 59% green + 11% blue'dur
             for (int i = 0; i < bmp.Pixels.Length; i++) { // pixelleri bul
                 int color_pixel = bmp.Pixels[i];

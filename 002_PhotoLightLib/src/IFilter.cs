@@ -9,7 +9,8 @@ namespace PhotoLightLib {
     public interface IFilter {
         WriteableBitmap Apply(WriteableBitmap bmp);
         /// <summary>
-        /// Implementations ignore the argument and may return null.
+        /// Gives back the bitmap as it was before the last Apply, or null before any; the argument
+        /// is not used.
         /// </summary>
         WriteableBitmap Undo(WriteableBitmap bmp);
     }

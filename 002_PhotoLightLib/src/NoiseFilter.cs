@@ -9,6 +9,7 @@ namespace PhotoLightLib {
     /// </summary>
     public class NoiseFilter : Filter {
         public override WriteableBitmap Apply(WriteableBitmap bmp) {
+            oldBitmap = bmp.Clone();
             // All-ones 3x3 kernel averages each pixel with its eight neighbours, which smooths the
             // picture rather than adding noise.
             kernel = new int[,] {

@@ -8,6 +8,7 @@ namespace PhotoLightLib {
 
         // Boyutlandırma fonksiyonu. WriteableBitmap.Extensions kütüphanesindeki Resize fonksiyonu kullanılmıştır.
         public override WriteableBitmap Apply(WriteableBitmap bmp) {
+            oldBitmap = bmp.Clone();
             // Width and height are truncated toward zero, so ratio 0.5 on 101x51 gives 50x25, and
             // a ratio small enough can give zero.
             bmp = bmp.Resize((int)(bmp.PixelWidth * Ratio), (int)(bmp.PixelHeight * Ratio), WriteableBitmapExtensions.Interpolation.Bilinear);

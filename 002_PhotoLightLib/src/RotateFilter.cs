@@ -7,6 +7,7 @@ namespace PhotoLightLib {
     public class RotateFilter : Filter {
 
         public override WriteableBitmap Apply(WriteableBitmap bmp) {
+            oldBitmap = bmp.Clone();
             // Turns the picture 90 degrees, so width and height swap on the new bitmap.
             bmp = bmp.Rotate(90);
             return base.Apply(bmp);

@@ -6,6 +6,7 @@ using System.Windows.Media.Imaging;
 namespace PhotoLightLib {
     public class SharpenFilter : Filter {
         public override WriteableBitmap Apply(WriteableBitmap bmp) {
+            oldBitmap = bmp.Clone();
             // Weights sum to 299-4-32-84 = 179, so a flat area keeps its value when the kernel is
             // divided by that sum.
             kernel = new int[,] {
