@@ -129,6 +129,9 @@ namespace System.Windows.Threading
                     if (timer.IsEnabled && DateTime.UtcNow >= timer.Due)
                         timer.Fire();
                 CompositionTarget.Frame();
+                var root = Application.Current == null ? null : Application.Current.RootVisual as FrameworkElement;
+                if (root != null && root.LayoutPass())
+                    continue;
                 lock (queue)
                     if (queue.Count == 0 && Outstanding == 0)
                         return;

@@ -144,11 +144,17 @@ namespace Microsoft.Phone.Controls
             previous.NavigatedTo(new NavigationEventArgs { NavigationMode = NavigationMode.Back });
         }
 
-        /// <summary>The Back key: the page may cancel it; with nothing to go back to, the app closes (false).</summary>
+        /// <summary>The Back key: the page or an open prompt may cancel it; with nothing to go back to, the app closes (false).</summary>
         internal bool BackKey()
         {
             var e = new CancelEventArgs();
             CurrentPage.BackKeyPress(e);
+            if (Coding4Fun.Phone.Controls.InputPrompt.Open != null)
+            {
+                // An open prompt closes itself on Back, after the page has seen the key.
+                Coding4Fun.Phone.Controls.InputPrompt.Open.Hide();
+                e.Cancel = true;
+            }
             if (e.Cancel)
                 return true;
             if (BackStack.Count == 0)
