@@ -515,6 +515,11 @@ namespace PhotoLight
                                 {
                                     _app.LoadedPhoto = Filters.Invert(_app.LoadedPhoto);
                                 });
+                            if(temp == FiltersEnum.Blur)
+                                Dispatcher.BeginInvoke(() =>
+                                {
+                                    _app.LoadedPhoto = Filters.Blur(_app.LoadedPhoto);
+                                });
                         }
                     }
                     );
@@ -868,9 +873,10 @@ namespace PhotoLight
         }
 
         /// <summary>
-        /// An entered width sets ratio = original / entered, and the slider then shows 100 / ratio.
-        /// For example, 2000 px wide typed as 1000 gives ratio 2, the slider at 50, and a 1500 px
-        /// height becoming 750. Zero and unparsable text are ignored.
+        /// An entered width sets ratio = original / entered, and the slider then shows 100 / ratio;
+        /// its ValueChanged sets ratio anew, so the height follows the typed width itself. For
+        /// example, 2000 px wide typed as 1000 puts the slider at 50, and a 1500 px height becomes
+        /// 750. Zero and unparsable text are ignored.
         /// </summary>
         private void width_LostFocus(object sender, RoutedEventArgs e)
         {
@@ -881,7 +887,7 @@ namespace PhotoLight
                 ratio = (float)(_app.Width / temp);
                 ResizeSuperSlider.Value = (int)((Math.Pow(ratio, -1)) * 100);
                 ImageWidth = (int)temp;
-                ImageHeight = (int)(_app.Height / ratio);
+                ImageHeight = (int)(_app.Height * temp / _app.Width);
                 //if image becomes 0, make it 1.
                 if (ImageHeight == 0)
                 {
@@ -903,7 +909,7 @@ namespace PhotoLight
                 ratio = (float)(_app.Height / temp);
                 ResizeSuperSlider.Value = (int)((Math.Pow(ratio, -1)) * 100);
                 ImageHeight = (int)temp;
-                ImageWidth = (int)(_app.Width / ratio);
+                ImageWidth = (int)(_app.Width * temp / _app.Height);
                 //if image becomes 0, make it 1.
                 if (ImageWidth == 0)
                 {

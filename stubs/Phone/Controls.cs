@@ -182,7 +182,7 @@ namespace System.Windows
         public object FindName(string name)
         {
             DependencyObject node = this;
-            while (node is UIElement && ((UIElement)node).Parent != null)
+            while (!(node is Page) && node is UIElement && ((UIElement)node).Parent != null)
                 node = ((UIElement)node).Parent;
             object found;
             return XamlLoader.Names(node).TryGetValue(name, out found) ? found : null;

@@ -133,7 +133,16 @@ namespace PhoneHost
                 case "pinch": GestureService.GetGestureListener(Find<FrameworkElement>(w[1])).Pinch(Find<FrameworkElement>(w[1]), Number(w[2])); break;
                 case "press":
                 case "move":
-                case "release": Find<UIElement>(w[1]).RaisePointer(w[0], new Point(Number(w[2]), Number(w[3]))); break;
+                case "release":
+                    var point = new Point(Number(w[2]), Number(w[3]));
+                    if (w[0] == "release")
+                    {
+                        // The finger reaches the point, and a frame is drawn, before it lifts.
+                        Find<UIElement>(w[1]).RaisePointer("move", point);
+                        Dispatcher.Current.Pump();
+                    }
+                    Find<UIElement>(w[1]).RaisePointer(w[0], point);
+                    break;
                 case "frame":
                     UIElement cropFrame = Tree(Page).FirstOrDefault(e => e.HasManipulationDelta && Layout.IsShown(e));
                     if (cropFrame == null)
