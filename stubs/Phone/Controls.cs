@@ -67,10 +67,7 @@ namespace System.Windows
     }
     public delegate void RoutedPropertyChangedEventHandler<T>(object sender, RoutedPropertyChangedEventArgs<T> e);
 
-    public class SizeChangedEventArgs : RoutedEventArgs
-    {
-        public Size NewSize { get; internal set; }
-    }
+    public class SizeChangedEventArgs : RoutedEventArgs { }
     public delegate void SizeChangedEventHandler(object sender, SizeChangedEventArgs e);
 
     public class UIElement : DependencyObject
@@ -111,7 +108,7 @@ namespace System.Windows
             else
             {
                 if (MouseLeftButtonUp != null) MouseLeftButtonUp(this, e);
-                Touch.Report(e);
+                Touch.Report();
             }
         }
 
@@ -198,7 +195,7 @@ namespace System.Windows
                 shownSize = now;
                 if (SizeChanged != null)
                 {
-                    SizeChanged(this, new SizeChangedEventArgs { NewSize = now });
+                    SizeChanged(this, new SizeChangedEventArgs());
                     raised = true;
                 }
             }
@@ -295,12 +292,10 @@ namespace System.Windows
         }
     }
 
+    /// <summary>The app declares no resources of its own, so what it finds are the phone's theme resources.</summary>
     public class ResourceDictionary
     {
-        private readonly Dictionary<object, object> items = new Dictionary<object, object>();
-
-        /// <summary>The phone's theme resources, found when the app's own do not hold a key.</summary>
-        internal static readonly Dictionary<object, object> Theme = new Dictionary<object, object>
+        private static readonly Dictionary<object, object> Theme = new Dictionary<object, object>
         {
             { "PhoneSubtleBrush", new SolidColorBrush(Color.FromArgb(0x99, 0xFF, 0xFF, 0xFF)) },
         };
@@ -310,12 +305,9 @@ namespace System.Windows
             get
             {
                 object value;
-                return items.TryGetValue(key, out value) || Theme.TryGetValue(key, out value) ? value : null;
+                return Theme.TryGetValue(key, out value) ? value : null;
             }
-            set { items[key] = value; }
         }
-
-        public void Add(object key, object value) { items[key] = value; }
     }
 
     public class Application
@@ -323,7 +315,7 @@ namespace System.Windows
         public Application() { Current = this; Resources = new ResourceDictionary(); }
 
         public static Application Current { get; private set; }
-        public ResourceDictionary Resources { get; set; }
+        public ResourceDictionary Resources { get; private set; }
         public UIElement RootVisual { get; set; }
         public event StartupEventHandler Startup;
 
@@ -511,16 +503,14 @@ namespace System.Windows.Input
     public class TouchPoint
     {
         public TouchAction Action { get; internal set; }
-        public Point Position { get; internal set; }
     }
 
+    /// <summary>A finger lifted.</summary>
     public class TouchFrameEventArgs : EventArgs
     {
-        internal MouseEventArgs Pointer;
-
         public TouchPoint GetPrimaryTouchPoint(UIElement relativeTo)
         {
-            return new TouchPoint { Action = TouchAction.Up, Position = Pointer.GetPosition(relativeTo) };
+            return new TouchPoint { Action = TouchAction.Up };
         }
     }
     public delegate void TouchFrameEventHandler(object sender, TouchFrameEventArgs e);
@@ -530,10 +520,10 @@ namespace System.Windows.Input
     {
         public static event TouchFrameEventHandler FrameReported;
 
-        internal static void Report(MouseEventArgs pointer)
+        internal static void Report()
         {
             if (FrameReported != null)
-                FrameReported(null, new TouchFrameEventArgs { Pointer = pointer });
+                FrameReported(null, new TouchFrameEventArgs());
         }
     }
 }
@@ -580,7 +570,6 @@ namespace System.Windows.Controls
     {
         public Panel() { Children = new UIElementCollection(this); }
         public UIElementCollection Children { get; private set; }
-        public Brush Background { get; set; }
         internal override IEnumerable<UIElement> LogicalChildren { get { return Children; } }
     }
 
@@ -661,8 +650,6 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(TextBlock), new PropertyMetadata(""));
         public string Text { get { return (string)GetValue(TextProperty); } set { SetValue(TextProperty, value); } }
-        public Brush Foreground { get; set; }
-        public double FontSize { get; set; }
     }
 
     public class TextBox : Control

@@ -9,25 +9,10 @@ using System.Windows.Threading;
 
 namespace System.Windows
 {
-    public delegate void PropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e);
-
-    public class DependencyPropertyChangedEventArgs : EventArgs
-    {
-        public DependencyProperty Property { get; internal set; }
-        public object OldValue { get; internal set; }
-        public object NewValue { get; internal set; }
-    }
-
     public class PropertyMetadata
     {
-        public PropertyMetadata(object defaultValue) : this(defaultValue, null) { }
-        public PropertyMetadata(object defaultValue, PropertyChangedCallback propertyChangedCallback)
-        {
-            DefaultValue = defaultValue;
-            Callback = propertyChangedCallback;
-        }
+        public PropertyMetadata(object defaultValue) { DefaultValue = defaultValue; }
         internal object DefaultValue;
-        internal PropertyChangedCallback Callback;
     }
 
     public class DependencyProperty
@@ -66,18 +51,8 @@ namespace System.Windows
         {
             object old = GetValue(dp);
             values[dp] = value;
-            if (!Equals(old, value))
-            {
-                if (dp.Metadata.Callback != null)
-                    dp.Metadata.Callback(this, new DependencyPropertyChangedEventArgs { Property = dp, OldValue = old, NewValue = value });
-                OnChanged(dp.Name);
-            }
-        }
-
-        internal void OnChanged(string name)
-        {
-            if (Changed != null)
-                Changed(name);
+            if (!Equals(old, value) && Changed != null)
+                Changed(dp.Name);
         }
     }
 }

@@ -15,8 +15,6 @@ namespace System.Windows.Media
         {
             return new Color { A = a, R = r, G = g, B = b };
         }
-
-        public override string ToString() { return string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", A, R, G, B); }
     }
 
     public static class Colors
@@ -24,8 +22,6 @@ namespace System.Windows.Media
         public static Color White { get { return Color.FromArgb(255, 255, 255, 255); } }
         public static Color Black { get { return Color.FromArgb(255, 0, 0, 0); } }
         public static Color DarkGray { get { return Color.FromArgb(255, 169, 169, 169); } }
-        public static Color Gray { get { return Color.FromArgb(255, 128, 128, 128); } }
-        public static Color Transparent { get { return Color.FromArgb(0, 255, 255, 255); } }
     }
 
     public abstract class ImageSource : DependencyObject { }
@@ -65,7 +61,6 @@ namespace System.Windows.Media.Imaging
     /// <summary>A picture given by URI; one that cannot be found stays a blank placeholder.</summary>
     public class BitmapImage : BitmapSource
     {
-        public BitmapImage() { }
         public BitmapImage(Uri uri) { UriSource = uri; }
         public Uri UriSource { get; set; }
     }

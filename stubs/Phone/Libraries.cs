@@ -117,7 +117,6 @@ namespace System.Device.Location
         public GeoCoordinate(double latitude, double longitude) { Latitude = latitude; Longitude = longitude; }
         public double Latitude { get; set; }
         public double Longitude { get; set; }
-        public override string ToString() { return Latitude.ToString(CultureInfo.InvariantCulture) + ", " + Longitude.ToString(CultureInfo.InvariantCulture); }
     }
 }
 

@@ -39,8 +39,6 @@ namespace System.Windows.Navigation
         private readonly Microsoft.Phone.Controls.PhoneApplicationFrame frame;
         internal NavigationService(Microsoft.Phone.Controls.PhoneApplicationFrame frame) { this.frame = frame; }
         public bool Navigate(Uri source) { return frame.Navigate(source); }
-        public bool CanGoBack { get { return frame.BackStack.Count > 0; } }
-        public void GoBack() { frame.GoBack(); }
     }
 }
 
@@ -238,7 +236,6 @@ namespace Microsoft.Phone.Shell
     public class ApplicationBarMenuItem
     {
         public string Text { get; set; }
-        public bool IsEnabled { get; set; } = true;
         public event EventHandler Click;
         internal void RaiseClick() { if (Click != null) Click(this, EventArgs.Empty); }
     }
