@@ -33,7 +33,7 @@ public class PhoneTests
             photo.SaveJpeg(file, 40, 30, 0, 100);
         using (var file = File.Create(Path.Combine(folder, "other.jpg")))
             photo.SaveJpeg(file, 20, 10, 0, 100);
-        File.Copy("gps.jpg", Path.Combine(folder, "gps.jpg"), true);
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "gps.jpg"), Path.Combine(folder, "gps.jpg"), true);
         return folder;
     }
 
