@@ -41,8 +41,11 @@ namespace PhoneHost
 
         private PhoneApplicationFrame frame;
 
-        /// <summary>Set when the app has closed or stopped.</summary>
+        /// <summary>Set when the app has closed, by Back or because it stopped.</summary>
         public bool Closed { get; private set; }
+
+        /// <summary>Set when a fault of the app stopped it.</summary>
+        public bool Stopped { get; private set; }
 
         public Host(string picturesFolder, TextReader input, TextWriter output)
         {
@@ -79,7 +82,7 @@ namespace PhoneHost
                     break;
                 Run(line);
             }
-            return Closed && Page != null ? 1 : 0;
+            return Stopped ? 1 : 0;
         }
 
         /// <summary>Runs one command, then everything the app posted in answer.</summary>
@@ -108,7 +111,7 @@ namespace PhoneHost
             catch (Exception e)
             {
                 PhoneIO.Say("The app stopped: " + e);
-                Closed = true;
+                Closed = Stopped = true;
             }
         }
 

@@ -48,7 +48,7 @@ public class PhoneTests
     {
         foreach (string line in lines)
             host.Run(line);
-        Assert.False(host.Closed && Page is PhotoEditPage, output.ToString());
+        Assert.False(host.Stopped, Said);
     }
 
     static App TheApp { get { return (App)Application.Current; } }
