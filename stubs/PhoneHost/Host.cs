@@ -53,6 +53,7 @@ namespace PhoneHost
             PhoneIO.Out = output;
             MediaLibrary.PicturesFolder = Path.GetFullPath(picturesFolder);
             SynchronizationContext.SetSynchronizationContext(new UiContext());
+            InputPrompt.Open = null;
         }
 
         private PhoneApplicationPage Page { get { return frame.CurrentPage; } }
