@@ -155,7 +155,7 @@ namespace System.Windows
             private static void SetAttached(object target, XName owner, string name, string text)
             {
                 DependencyProperty dp = FindProperty(Resolve(owner), name);
-                SetAttachedValue(target, owner, name, Convert(text, dp.PropertyType));
+                ((DependencyObject)target).SetValue(dp, Convert(text, dp.PropertyType));
             }
 
             private static void SetAttachedValue(object target, XName owner, string name, object value)
