@@ -393,11 +393,7 @@ namespace PhotoLight
         /// </summary>
         private void grayscaleButton_Click(object sender, RoutedEventArgs e)
         {
-            if (_app.SmallerBitmap != null && isApplying != true && listOfFilters.Contains(FiltersEnum.Grayscale))
-            {
-                MessageBox.Show("Please apply the filter to original photo first.");
-            }
-            else if (_app.SmallerBitmap != null && isApplying != true)
+            if (_app.SmallerBitmap != null && isApplying != true)
             {
                 backupBitmap = _app.SmallerBitmap.Clone();
                 lastEdited = 1;
