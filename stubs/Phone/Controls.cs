@@ -51,18 +51,17 @@ namespace System.Windows
     }
 
     public enum Visibility { Visible, Collapsed }
-    public enum HorizontalAlignment { Left, Center, Right, Stretch }
-    public enum VerticalAlignment { Top, Center, Bottom, Stretch }
+    public enum HorizontalAlignment { Left, Right = 2, Stretch }
+    public enum VerticalAlignment { Top, Bottom = 2, Stretch }
     public enum MessageBoxButton { OK, OKCancel }
-    public enum MessageBoxResult { None, OK, Cancel }
+    public enum MessageBoxResult { OK, Cancel }
 
     public class RoutedEventArgs : EventArgs { }
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
 
     public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs
     {
-        public RoutedPropertyChangedEventArgs(T oldValue, T newValue) { OldValue = oldValue; NewValue = newValue; }
-        public T OldValue { get; private set; }
+        public RoutedPropertyChangedEventArgs(T newValue) { NewValue = newValue; }
         public T NewValue { get; private set; }
     }
     public delegate void RoutedPropertyChangedEventHandler<T>(object sender, RoutedPropertyChangedEventArgs<T> e);
@@ -317,19 +316,13 @@ namespace System.Windows
         public static Application Current { get; private set; }
         public ResourceDictionary Resources { get; private set; }
         public UIElement RootVisual { get; set; }
-        public event StartupEventHandler Startup;
 
         /// <summary>Builds the component's element tree from the .xaml that the build embedded.</summary>
         public static void LoadComponent(object component, Uri resourceLocator)
         {
             XamlLoader.LoadComponent(component, resourceLocator);
         }
-
-        internal void RaiseStartup() { if (Startup != null) Startup(this, new StartupEventArgs()); }
     }
-
-    public class StartupEventArgs : EventArgs { }
-    public delegate void StartupEventHandler(object sender, StartupEventArgs e);
 
     /// <summary>Prints the message; with OK and Cancel, reads the answer, "cancel" or anything else for OK.</summary>
     public static class MessageBox
@@ -354,7 +347,6 @@ namespace System.Windows.Data
 {
     public class Binding
     {
-        public Binding() { }
         public Binding(string path) { Path = path; }
         internal string Path;
         public object Source { get; set; }
@@ -414,13 +406,12 @@ namespace System.Windows.Data
 
 namespace System.Windows.Media
 {
-    public enum Stretch { None, Fill, Uniform, UniformToFill }
+    public enum Stretch { Uniform }
 
     public abstract class Brush : DependencyObject { }
 
     public class SolidColorBrush : Brush
     {
-        public SolidColorBrush() { }
         public SolidColorBrush(Color color) { Color = color; }
         public Color Color { get; set; }
     }
@@ -498,7 +489,7 @@ namespace System.Windows.Input
         public ManipulationDelta DeltaManipulation { get; internal set; }
     }
 
-    public enum TouchAction { Down, Move, Up }
+    public enum TouchAction { Up }
 
     public class TouchPoint
     {
@@ -600,14 +591,10 @@ namespace System.Windows.Controls
         public static void SetColumnSpan(UIElement element, int value) { element.SetValue(ColumnSpanProperty, value); }
     }
 
-    [ContentProperty("Child")]
     public class Border : FrameworkElement
     {
-        private UIElement child;
         public Thickness BorderThickness { get; set; }
         public Brush BorderBrush { get; set; }
-        public UIElement Child { get { return child; } set { child = value; if (value != null) value.Parent = this; } }
-        internal override IEnumerable<UIElement> LogicalChildren { get { return child == null ? Enumerable.Empty<UIElement>() : new[] { child }; } }
     }
 
     public class Control : FrameworkElement
@@ -674,7 +661,7 @@ namespace System.Windows.Controls
                 double old = this.value;
                 this.value = Math.Max(Minimum, Math.Min(Maximum, value));
                 if (old != this.value && ValueChanged != null)
-                    ValueChanged(this, new RoutedPropertyChangedEventArgs<double>(old, this.value));
+                    ValueChanged(this, new RoutedPropertyChangedEventArgs<double>(this.value));
             }
         }
     }
@@ -694,11 +681,9 @@ namespace System.Windows.Controls
         public System.Windows.Navigation.NavigationService NavigationService { get; internal set; }
         public System.Windows.Navigation.NavigationContext NavigationContext { get; internal set; }
         protected virtual void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e) { }
-        protected virtual void OnNavigatedFrom(System.Windows.Navigation.NavigationEventArgs e) { }
         protected virtual void OnNavigatingFrom(System.Windows.Navigation.NavigatingCancelEventArgs e) { }
 
         internal void NavigatedTo(System.Windows.Navigation.NavigationEventArgs e) { OnNavigatedTo(e); }
-        internal void NavigatedFrom(System.Windows.Navigation.NavigationEventArgs e) { OnNavigatedFrom(e); }
         internal void NavigatingFrom(System.Windows.Navigation.NavigatingCancelEventArgs e) { OnNavigatingFrom(e); }
     }
 }

@@ -118,7 +118,6 @@ namespace System.Windows.Threading
     internal class UiContext : SynchronizationContext
     {
         public override void Post(SendOrPostCallback d, object state) { Dispatcher.Current.BeginInvoke(() => d(state)); }
-        public override void Send(SendOrPostCallback d, object state) { d(state); }
         public override void OperationStarted() { Interlocked.Increment(ref Dispatcher.Current.Outstanding); }
         public override void OperationCompleted() { Dispatcher.Current.BeginInvoke(() => Interlocked.Decrement(ref Dispatcher.Current.Outstanding)); }
         public override SynchronizationContext CreateCopy() { return this; }

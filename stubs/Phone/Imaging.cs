@@ -58,12 +58,8 @@ namespace System.Windows.Media.Imaging
         }
     }
 
-    /// <summary>A picture given by URI; one that cannot be found stays a blank placeholder.</summary>
-    public class BitmapImage : BitmapSource
-    {
-        public BitmapImage(Uri uri) { UriSource = uri; }
-        public Uri UriSource { get; set; }
-    }
+    /// <summary>Only declared, as a field of PhotoView.</summary>
+    public class BitmapImage : BitmapSource { }
 
     /// <summary>Pixels holds one int a pixel, ARGB, row by row.</summary>
     public class WriteableBitmap : BitmapSource
@@ -120,7 +116,7 @@ namespace System.Windows.Media.Imaging
     /// <summary>The WriteableBitmapEx calls that PhotoLight makes.</summary>
     public static class WriteableBitmapExtensions
     {
-        public enum Interpolation { NearestNeighbor, Bilinear }
+        public enum Interpolation { Bilinear }
 
         public static readonly int[,] KernelGaussianBlur5x5 = {
             { 1,  4,  7,  4, 1 },

@@ -93,12 +93,10 @@ namespace Microsoft.Phone.Controls.Maps
         public Map() { Children = new UIElementCollection(this); }
         public UIElementCollection Children { get; private set; }
         public System.Device.Location.GeoCoordinate Center { get; set; }
-        public double ZoomLevel { get; set; }
 
         public void SetView(System.Device.Location.GeoCoordinate center, double zoomLevel)
         {
             Center = center;
-            ZoomLevel = zoomLevel;
         }
 
         internal override IEnumerable<UIElement> LogicalChildren { get { return Children; } }
@@ -112,22 +110,20 @@ namespace Microsoft.Phone.Controls.Maps
 
 namespace System.Device.Location
 {
+    /// <summary>A place on the map; the stand-in map draws nothing, so nothing reads it back.</summary>
     public class GeoCoordinate
     {
-        public GeoCoordinate(double latitude, double longitude) { Latitude = latitude; Longitude = longitude; }
-        public double Latitude { get; set; }
-        public double Longitude { get; set; }
+        public GeoCoordinate(double latitude, double longitude) { }
     }
 }
 
 namespace Coding4Fun.Phone.Controls
 {
-    public enum PopUpResult { Ok, Cancelled, NoResponse, UserDismissed }
+    public enum PopUpResult { }
 
     public class PopUpEventArgs<T, TPopUpResult> : EventArgs
     {
         public T Result { get; internal set; }
-        public TPopUpResult PopUpResult { get; internal set; }
     }
 
     /// <summary>Asks for a line of text; while it is open, the host's next line is its answer.</summary>
@@ -161,7 +157,7 @@ namespace Coding4Fun.Phone.Controls
         {
             Hide();
             if (Completed != null)
-                Completed(this, new PopUpEventArgs<string, PopUpResult> { Result = text, PopUpResult = PopUpResult.Ok });
+                Completed(this, new PopUpEventArgs<string, PopUpResult> { Result = text });
         }
     }
 
@@ -182,10 +178,10 @@ namespace Microsoft.Xna.Framework.Media
     {
         internal static string PicturesFolder = System.IO.Directory.GetCurrentDirectory();
 
-        /// <summary>Writes NAME.jpg; an empty name is refused, as the phone does.</summary>
+        /// <summary>Writes NAME.jpg; a null or empty name is refused, as the phone does.</summary>
         public void SavePicture(string name, byte[] imageBuffer)
         {
-            if (string.IsNullOrWhiteSpace(name))
+            if (string.IsNullOrEmpty(name))
                 throw new ArgumentException("A picture needs a name.", "name");
             string path = Path.Combine(PicturesFolder, name + ".jpg");
             File.WriteAllBytes(path, imageBuffer);

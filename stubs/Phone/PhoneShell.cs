@@ -15,17 +15,15 @@ using Microsoft.Phone.Shell;
 
 namespace System.Windows.Navigation
 {
-    public enum NavigationMode { New, Back, Forward, Refresh, Reset }
+    public enum NavigationMode { New, Back }
 
     public class NavigationEventArgs : EventArgs
     {
-        public Uri Uri { get; internal set; }
         public NavigationMode NavigationMode { get; internal set; }
     }
 
     public class NavigatingCancelEventArgs : CancelEventArgs
     {
-        public Uri Uri { get; internal set; }
         public NavigationMode NavigationMode { get; internal set; }
     }
 
@@ -44,7 +42,7 @@ namespace System.Windows.Navigation
 
 namespace Microsoft.Phone.Controls
 {
-    public enum PageOrientation { None = 0, Portrait = 1, Landscape = 2, PortraitUp = 5, PortraitDown = 9, LandscapeLeft = 18, LandscapeRight = 34 }
+    public enum PageOrientation { Portrait = 1, Landscape = 2, PortraitUp = 5, LandscapeLeft = 18, LandscapeRight = 34 }
     public enum SupportedPageOrientation { Portrait = 1, Landscape = 2, PortraitOrLandscape = 3 }
 
     public class OrientationChangedEventArgs : EventArgs
@@ -107,7 +105,7 @@ namespace Microsoft.Phone.Controls
             Page current = CurrentPage;
             if (current != null)
             {
-                var leaving = new NavigatingCancelEventArgs { Uri = source, NavigationMode = NavigationMode.New };
+                var leaving = new NavigatingCancelEventArgs { NavigationMode = NavigationMode.New };
                 current.NavigatingFrom(leaving);
                 if (leaving.Cancel)
                     return;
@@ -121,12 +119,9 @@ namespace Microsoft.Phone.Controls
                 QueryString = query.Split('&').Where(p => p.Contains('=')).ToDictionary(p => p.Split('=')[0], p => Uri.UnescapeDataString(p.Split('=')[1]))
             };
             if (current != null)
-            {
-                current.NavigatedFrom(new NavigationEventArgs { Uri = source, NavigationMode = NavigationMode.New });
                 BackStack.Push(current);
-            }
             Content = page;
-            page.NavigatedTo(new NavigationEventArgs { Uri = source, NavigationMode = NavigationMode.New });
+            page.NavigatedTo(new NavigationEventArgs { NavigationMode = NavigationMode.New });
         }
 
         public void GoBack()
@@ -136,7 +131,6 @@ namespace Microsoft.Phone.Controls
             current.NavigatingFrom(leaving);
             if (leaving.Cancel)
                 return;
-            current.NavigatedFrom(new NavigationEventArgs { NavigationMode = NavigationMode.Back });
             Page previous = BackStack.Pop();
             Content = previous;
             previous.NavigatedTo(new NavigationEventArgs { NavigationMode = NavigationMode.Back });
@@ -205,9 +199,6 @@ namespace Microsoft.Phone.Shell
     public interface IApplicationBar
     {
         bool IsVisible { get; set; }
-        IList Buttons { get; }
-        IList MenuItems { get; }
-        event EventHandler<ApplicationBarStateChangedEventArgs> StateChanged;
     }
 
     public class ApplicationBarStateChangedEventArgs : EventArgs

@@ -10,7 +10,6 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Windows.Data;
 using System.Windows.Media;
-using System.Windows.Media.Imaging;
 using System.Windows.Markup;
 using System.Xml.Linq;
 
@@ -178,8 +177,6 @@ namespace System.Windows
                 return Enum.Parse(type, text, true);
             if (type == typeof(Uri))
                 return new Uri(text, UriKind.RelativeOrAbsolute);
-            if (type == typeof(ImageSource))
-                return new BitmapImage(new Uri(text, UriKind.RelativeOrAbsolute));
             if (type == typeof(Thickness))
             {
                 double[] v = text.Split(',').Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();

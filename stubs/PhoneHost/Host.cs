@@ -64,7 +64,6 @@ namespace PhoneHost
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())
                 store.CreateDirectory("Shared/ShellContent");
             var app = (Application)Activator.CreateInstance(appType);
-            app.RaiseStartup();
             frame = (PhoneApplicationFrame)app.RootVisual;
             using (var manifest = appType.Assembly.GetManifestResourceStream("WMAppManifest.xml"))
             {

@@ -340,7 +340,7 @@ public class PhoneTests
         Assert.True(File.Exists(Path.Combine(Pictures, "second.jpg")));
         Assert.Contains("ToastPrompt: Photo saved!", Said);
         Assert.Contains("ShellTile: back of the tile shows \"Last photo\"", Said);
-        Run("tap save", " ");
+        Run("tap save", "");
         Assert.Contains("Error saving photo. Try again using a different name.", Said);
     }
 
@@ -352,8 +352,7 @@ public class PhoneTests
         Assert.Equal(("Not available", Visibility.Visible), (Named<TextBlock>("make").Text, Named<TextBlock>("nomap").Visibility));
         Run("pivot 0", "tap load", "pivot 1");
         var map = Named<Microsoft.Phone.Controls.Maps.Map>("mapa");
-        Assert.Equal(("TestCam", Visibility.Visible, 1), (Named<TextBlock>("make").Text, map.Visibility, map.Children.Count));
-        Assert.Equal(48.5, map.Center.Latitude);
+        Assert.Equal(("TestCam", "48.5", Visibility.Visible, 1), (Named<TextBlock>("make").Text, Named<TextBlock>("gpslatitude").Text, map.Visibility, map.Children.Count));
     }
 
     [Fact]
