@@ -25,8 +25,9 @@ namespace PhotoLight
             Show("Flash", info.Flash);
             Show("X resolution", info.XResolution);
             Show("Y resolution", info.YResolution);
-            Show("GPS latitude", info.GpsLatitude[0] + info.GpsLatitude[1] / 60 + info.GpsLatitude[2] / 3600);
-            Show("GPS longitude", info.GpsLongitude[0] + info.GpsLongitude[1] / 60 + info.GpsLongitude[2] / 3600);
+            // South and west count as negative.
+            Show("GPS latitude", (info.GpsLatitudeRef == ExifGpsLatitudeRef.South ? -1 : 1) * (info.GpsLatitude[0] + info.GpsLatitude[1] / 60 + info.GpsLatitude[2] / 3600));
+            Show("GPS longitude", (info.GpsLongitudeRef == ExifGpsLongitudeRef.West ? -1 : 1) * (info.GpsLongitude[0] + info.GpsLongitude[1] / 60 + info.GpsLongitude[2] / 3600));
         }
 
         /// <summary>A missing text, or a number that is zero, is not available.</summary>

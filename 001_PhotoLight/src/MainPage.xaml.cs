@@ -60,6 +60,7 @@ namespace PhotoLight
                 {
                     btm.LoadJpeg(e.ChosenPhoto);
                 }
+                e.ChosenPhoto.Dispose();
                 app.LoadedPhoto = btm;
                 app.Analyze();
                 app.SavePhoto();

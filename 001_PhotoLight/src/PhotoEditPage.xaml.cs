@@ -49,6 +49,7 @@ namespace PhotoLight
         private double TotalImageScale = 1;
         private Point ImagePosition = new Point(0, 0);
         private InputPrompt prompt;
+        private PhotoChooserTask photoChooserTask = new PhotoChooserTask();
 
         public bool IsApplying
         {
@@ -95,6 +96,7 @@ namespace PhotoLight
             _app = Application.Current as App;
             appSettings = new AppSettings();
             listOfFilters = new List<FiltersEnum>();
+            photoChooserTask.Completed += new EventHandler<PhotoResult>(photoChooserTask_Completed);
             if(appSettings.LeftHandSetting)
                 ToolsGrid.HorizontalAlignment = HorizontalAlignment.Left;
             else
@@ -560,8 +562,9 @@ namespace PhotoLight
         }
 
         /// <summary>
-        /// Asks first when unsaved work exists. Both branches open the same chooser, and a second
-        /// Show while one is already open throws, which is reported instead.
+        /// Asks first when unsaved work exists. Both branches open the page's chooser, whose
+        /// handler the constructor attaches, and a second Show while it is open throws, which is
+        /// reported instead.
         /// </summary>
         private void loadButton_Click(object sender, EventArgs e)
         {
@@ -574,9 +577,6 @@ namespace PhotoLight
 
                 if (confirmResult == MessageBoxResult.OK)
                 {
-                    Microsoft.Phone.Tasks.PhotoChooserTask photoChooserTask = new Microsoft.Phone.Tasks.PhotoChooserTask();
-                    photoChooserTask.Completed += new EventHandler<PhotoResult>(photoChooserTask_Completed);
-
                     try
                     {
                         photoChooserTask.Show();
@@ -588,9 +588,6 @@ namespace PhotoLight
                 }
             }
             else {
-                Microsoft.Phone.Tasks.PhotoChooserTask photoChooserTask = new Microsoft.Phone.Tasks.PhotoChooserTask();
-                photoChooserTask.Completed += new EventHandler<PhotoResult>(photoChooserTask_Completed);
-
                 try
                 {
                     photoChooserTask.Show();
@@ -626,6 +623,7 @@ namespace PhotoLight
                 {
                     btm.LoadJpeg(e.ChosenPhoto);
                 }
+                e.ChosenPhoto.Dispose();
                 LoadImage(btm);
                 if (_app.SmallerBitmap != null)
                 {
@@ -699,9 +697,16 @@ namespace PhotoLight
         /// <summary>
         /// The toast hides after 2 s, and the timer brings the panels back after 4 s. On failure
         /// the timer is stopped and the panels are restored at once, with the queued filters kept.
+        /// A cancelled prompt saves nothing and restores the panels at once.
         /// </summary>
         private void prompt_Completed(object sender, PopUpEventArgs<string, PopUpResult> e)
         {
+            if (e.PopUpResult != PopUpResult.Ok)
+            {
+                InfoGrid.Visibility = Visibility.Visible;
+                ToolsGrid.Visibility = Visibility.Visible;
+                return;
+            }
             ToastPrompt toast = new ToastPrompt();
             timer = new DispatcherTimer();
             timer.Interval = new TimeSpan(0, 0, 4);
@@ -716,6 +721,7 @@ namespace PhotoLight
                 _app.SavePhotoToLibrary(e.Result);
                 unsaved = false;
                 listOfFilters.Clear();
+                backupBitmap = null;
                 toast.Show();
             }
             catch
@@ -1182,6 +1188,7 @@ namespace PhotoLight
             rect.Margin = LoadedImage.Margin;
             rect.ManipulationDelta += new EventHandler<ManipulationDeltaEventArgs>(rect_ManipulationDelta);
             innerGrid = new Grid();
+            trX = trY = 0;
             if (appSettings.CroppingGridSetting == true)
             {
                 innerGrid.ColumnDefinitions.Add(new ColumnDefinition());
@@ -1373,13 +1380,15 @@ namespace PhotoLight
         }
 
         /// <summary>
-        /// Cancelling restores the default image size, re-attaches pan and pinch, shows the
-        /// uncropped dimensions again, and removes the frame.
+        /// Cancelling restores the default image and image area sizes, re-attaches pan and pinch,
+        /// shows the uncropped dimensions again, and removes the frame.
         /// </summary>
         private void cancelCropButton_Click(object sender, RoutedEventArgs e)
         {
             LoadedImage.Height = 800;
             LoadedImage.Width = 480;
+            ImageGrid.Height = 800;
+            ImageGrid.Width = 480;
             this.ApplicationBar.IsVisible = true;
             var helper = GestureService.GetGestureListener(LoadedImage);
             helper.DragDelta -= new EventHandler<DragDeltaGestureEventArgs>(DragDelta);
@@ -1452,9 +1461,9 @@ namespace PhotoLight
                         );
                 }
                 );
-            // After cropping, the preview is rebuilt, the edit history is cleared, gestures are
-            // re-attached and the frame is removed. The page then returns to the default 480x800
-            // layout.
+            // After cropping, the preview is rebuilt, the single-step backup is dropped, gestures
+            // are re-attached and the frame is removed. The page then returns to the default
+            // 480x800 layout, and Apply replays the queued filters on the cropped photo.
             backgroundWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(
                 (s, de) =>
                 {
@@ -1464,7 +1473,6 @@ namespace PhotoLight
                         lastEdited = 0;
                         _app.Analyze();
                         _app.SavePhoto();
-                        listOfFilters.Clear();
                         Size = _app.Size;
                         ImageHeight = _app.Height;
                         ImageWidth = _app.Width;
@@ -1491,6 +1499,8 @@ namespace PhotoLight
                         LoadedImage.Width = 480;
                         ImageGrid.Height = 800;
                         ImageGrid.Width = 480;
+                        if (listOfFilters.Count > 0)
+                            applyButton_Click(this, null);
                     });
                 }
                 );

@@ -46,6 +46,7 @@ namespace PhotoLight
         private WriteableBitmap source;
         private BitmapImage bitmapImage;
         private PhotoChooserTask photoChooser = new PhotoChooserTask();
+        private CameraCaptureTask cameraCapture = new CameraCaptureTask();
         /// <summary>
         /// Counts the edits applied since the picture was loaded. Undo steps back only while this
         /// is above zero, and a load resets it.
@@ -67,16 +68,18 @@ namespace PhotoLight
         /// and the crop handlers always run.
         /// </summary>
         private bool cropping = false, moving = false;
+        private TouchFrameEventHandler touchFrameReported;
 
         public PhotoView()
         {
             InitializeComponent();
             photoChooser.Completed += new EventHandler<PhotoResult>(PhotoChosenTask_Completed);
+            cameraCapture.Completed += new EventHandler<PhotoResult>(CameraChooserTask_Completed);
             CompositionTarget.Rendering += new EventHandler(CompositionTarget_Rendering);
             // When a finger lifts from a slider or from the photo, the pivot is unlocked again.
             // The slider and photo ManipulationStarted handlers lock it so a drag does not also
             // swipe pages.
-            Touch.FrameReported += (s, e) =>
+            Touch.FrameReported += touchFrameReported = (s, e) =>
             {
                 // GetPrimaryTouchPoint can throw, for example while an element is not in the
                 // visual tree, and a touch frame must never bring the page down.
@@ -94,10 +97,11 @@ namespace PhotoLight
                 {
                 }
             };
-            tileSetter.DoWork += new System.ComponentModel.DoWorkEventHandler(tileSetter_DoWork);
+            tileSetter.DoWork += (s, e) => Dispatcher.BeginInvoke(() => tileSetter_DoWork(s, e));
         }
 
-        //this is the RunWorkerAsyncMethod (DoWork). it updates the last seen photo tile.
+        //the worker's DoWork posts this to the UI thread, the one where the photo's bitmap can be
+        //read. it updates the last seen photo tile.
         private void tileSetter_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
             using (IsolatedStorageFile isStore = IsolatedStorageFile.GetUserStoreForApplication())
@@ -172,6 +176,7 @@ namespace PhotoLight
                 WriteableBitmap wb = new WriteableBitmap(width, height);
                 e.ChosenPhoto.Position = 0;
                 wb.LoadJpeg(e.ChosenPhoto);
+                e.ChosenPhoto.Dispose();
                 // A newly loaded picture counts as saved and has no undo history.
                 photosaved = true;
                 changesMade = 0;
@@ -189,11 +194,9 @@ namespace PhotoLight
         //displays the native camera task, so the user can take a photo, which is subsequently loaded for editing too.
         private void ShowVideoBrush()
         {
-            CameraCaptureTask photoChooserTask = new CameraCaptureTask();
-            photoChooserTask.Completed += new EventHandler<PhotoResult>(CameraChooserTask_Completed);
             try
             {
-                photoChooserTask.Show();
+                cameraCapture.Show();
             }
             catch
             {
@@ -215,6 +218,7 @@ namespace PhotoLight
                 WriteableBitmap wb = new WriteableBitmap(width, height);
                 e.ChosenPhoto.Position = 0;
                 wb.LoadJpeg(e.ChosenPhoto);
+                e.ChosenPhoto.Dispose();
                 photosaved = true;
                 changesMade = 0;
                 LoadImage(wb);
@@ -368,12 +372,13 @@ namespace PhotoLight
         }
 
         /// <summary>
-        /// A null result means the prompt gave no text, so nothing is saved. The tile is refreshed
+        /// A null result means the prompt gave no text, so nothing is saved; nor is anything saved
+        /// when the prompt was cancelled. The tile is refreshed
         /// only when no refresh is already running, because RunWorkerAsync throws on a busy worker.
         /// </summary>
         private void InputTask_Completed(object sender, PopUpEventArgs<string,PopUpResult> e)
         {
-            if (e.Result != null)
+            if (e.Result != null && e.PopUpResult == PopUpResult.Ok)
             {
                 try
                 {
@@ -492,6 +497,13 @@ namespace PhotoLight
                 {
                     e.Cancel = true;
                 }
+            }
+            // Leaving by Back ends the page, so it lets go of the static events that would keep it
+            // alive and running.
+            if (!e.Cancel && e.NavigationMode == System.Windows.Navigation.NavigationMode.Back)
+            {
+                CompositionTarget.Rendering -= new EventHandler(CompositionTarget_Rendering);
+                Touch.FrameReported -= touchFrameReported;
             }
         }
 
@@ -621,6 +633,11 @@ namespace PhotoLight
         {
             double latitude = info.GpsLatitude[0] + (info.GpsLatitude[1] / 60) + (info.GpsLatitude[2] / 3600);
             double longitude = info.GpsLongitude[0] + (info.GpsLongitude[1] / 60) + (info.GpsLongitude[2] / 3600);
+            // South and west of the equator and the meridian count as negative.
+            if (info.GpsLatitudeRef == ExifGpsLatitudeRef.South)
+                latitude = -latitude;
+            if (info.GpsLongitudeRef == ExifGpsLongitudeRef.West)
+                longitude = -longitude;
             // Every child of bla has to be a TextBlock. Any other child makes tb null and the
             // assignment throws.
             foreach (var b in bla.Children)

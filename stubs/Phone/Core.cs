@@ -67,6 +67,15 @@ namespace System.Windows.Threading
         internal readonly List<DispatcherTimer> Timers = new List<DispatcherTimer>();
         /// <summary>Background operations (such as a BackgroundWorker) whose completion is still to be posted.</summary>
         internal int Outstanding;
+        /// <summary>The thread the host runs the app on, while it runs it.</summary>
+        internal Thread UiThread;
+
+        /// <summary>As on the phone, a bitmap's pixels may be touched on the UI thread alone.</summary>
+        internal void VerifyAccess()
+        {
+            if (UiThread != null && Thread.CurrentThread != UiThread)
+                throw new UnauthorizedAccessException("Invalid cross-thread access.");
+        }
 
         public void BeginInvoke(Action a)
         {

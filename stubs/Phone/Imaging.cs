@@ -64,7 +64,13 @@ namespace System.Windows.Media.Imaging
     /// <summary>Pixels holds one int a pixel, ARGB, row by row.</summary>
     public class WriteableBitmap : BitmapSource
     {
-        public int[] Pixels { get; private set; }
+        private int[] pixels;
+
+        public int[] Pixels
+        {
+            get { System.Windows.Threading.Dispatcher.Current.VerifyAccess(); return pixels; }
+            private set { pixels = value; }
+        }
 
         public WriteableBitmap(int width, int height)
         {

@@ -119,11 +119,12 @@ namespace System.Device.Location
 
 namespace Coding4Fun.Phone.Controls
 {
-    public enum PopUpResult { }
+    public enum PopUpResult { Ok, Cancelled }
 
     public class PopUpEventArgs<T, TPopUpResult> : EventArgs
     {
         public T Result { get; internal set; }
+        public TPopUpResult PopUpResult { get; internal set; }
     }
 
     /// <summary>Asks for a line of text; while it is open, the host's next line is its answer.</summary>
@@ -153,11 +154,12 @@ namespace Coding4Fun.Phone.Controls
             Open = null;
         }
 
-        internal void Answer(string text)
+        /// <summary>The text given with OK, or no text with the cancel button.</summary>
+        internal void Answer(string text, PopUpResult result = PopUpResult.Ok)
         {
             Hide();
             if (Completed != null)
-                Completed(this, new PopUpEventArgs<string, PopUpResult> { Result = text });
+                Completed(this, new PopUpEventArgs<string, PopUpResult> { Result = text, PopUpResult = result });
         }
     }
 
@@ -210,7 +212,12 @@ namespace ExifLib
         public double ExposureTime, FNumber, XResolution, YResolution;
         public int Flash;
         public double[] GpsLatitude = new double[3], GpsLongitude = new double[3];
+        public ExifGpsLatitudeRef GpsLatitudeRef;
+        public ExifGpsLongitudeRef GpsLongitudeRef;
     }
+
+    public enum ExifGpsLatitudeRef { Unknown, North, South }
+    public enum ExifGpsLongitudeRef { Unknown, East, West }
 
     public static class ExifReader
     {
@@ -248,6 +255,9 @@ namespace ExifLib
             {
                 info.GpsLatitude = Degrees(gps, GpsDirectory.TagLatitude);
                 info.GpsLongitude = Degrees(gps, GpsDirectory.TagLongitude);
+                string latitudeRef = gps.GetString(GpsDirectory.TagLatitudeRef), longitudeRef = gps.GetString(GpsDirectory.TagLongitudeRef);
+                info.GpsLatitudeRef = latitudeRef == "N" ? ExifGpsLatitudeRef.North : latitudeRef == "S" ? ExifGpsLatitudeRef.South : ExifGpsLatitudeRef.Unknown;
+                info.GpsLongitudeRef = longitudeRef == "E" ? ExifGpsLongitudeRef.East : longitudeRef == "W" ? ExifGpsLongitudeRef.West : ExifGpsLongitudeRef.Unknown;
             }
             stream.Position = 0;
             return info;

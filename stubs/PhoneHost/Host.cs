@@ -89,7 +89,9 @@ namespace PhoneHost
         public void Run(string line)
         {
             InputPrompt prompt = InputPrompt.Open;
-            if (prompt != null && line.Trim() != "back")
+            if (prompt != null && line.Trim() == "tap cancel")
+                Guard(() => prompt.Answer(null, PopUpResult.Cancelled));
+            else if (prompt != null && line.Trim() != "back")
                 Guard(() => prompt.Answer(line));
             else if (line.Trim() != "")
                 Guard(() => Command(line.Trim().Split(' ').Where(w => w != "").ToArray()));
@@ -100,6 +102,7 @@ namespace PhoneHost
         {
             try
             {
+                Dispatcher.Current.UiThread = Thread.CurrentThread;
                 Dispatcher.Current.Pump();
                 action();
                 Dispatcher.Current.Pump();
@@ -112,6 +115,10 @@ namespace PhoneHost
             {
                 PhoneIO.Say("The app stopped: " + e);
                 Closed = Stopped = true;
+            }
+            finally
+            {
+                Dispatcher.Current.UiThread = null;
             }
         }
 

@@ -1,8 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Coding4Fun.Phone.Controls;
@@ -204,6 +206,8 @@ public class PhoneTests
     public void E11_SaveWritesTheFullPhotoOrSaysItFailed()
     {
         Start("photo.jpg");
+        Run("tap save", "tap cancel");
+        Assert.Equal((false, Visibility.Visible), (Said.Contains("Saving failed"), Named<Grid>("ToolsGrid").Visibility));
         Run("tap save", "");
         Assert.Contains("Saving failed. Try again.", Said);
         Assert.Equal(Visibility.Visible, Named<Grid>("ToolsGrid").Visibility);
@@ -224,10 +228,10 @@ public class PhoneTests
         Assert.Equal((false, "40x30"), (Page.ApplicationBar.IsVisible, Page.GetType().GetProperty("Dimensions").GetValue(Page)));
         Run("tap cancel crop");
         Assert.Equal((true, Visibility.Collapsed, 800.0), (Page.ApplicationBar.IsVisible, Named<Grid>("CropGrid").Visibility, Named<Image>("LoadedImage").Height));
-        Run("tap crop", "frame 240 0", "tap move frame", "frame 500 0", "tap apply crop");
+        Run("tap invert", "tap crop", "frame 240 0", "tap move frame", "frame 500 0", "tap apply crop");
         WriteableBitmap full = TheApp.globalImage;
         Assert.Equal((20, 30), (full.PixelWidth, full.PixelHeight));
-        Assert.True(full.GetPixel(10, 15).B > 200 && full.GetPixel(10, 15).R < 60);
+        Assert.True(full.GetPixel(10, 15).R > 200 && full.GetPixel(10, 15).B < 60, "the queued invert reaches the cropped blue half");
     }
 
     [Fact]
@@ -238,7 +242,8 @@ public class PhoneTests
         Assert.IsType<ExifPage>(Page);
         Assert.Contains("\"Make: TestCam\"", Said);
         Assert.Contains("\"Description: Not available\"", Said);
-        Assert.Contains("\"GPS latitude: 48.5\"", Said);
+        Assert.Contains("\"GPS latitude: -48.5\"", Said);
+        Assert.Contains("\"GPS longitude: -2.25\"", Said);
     }
 
     [Fact]
@@ -352,7 +357,7 @@ public class PhoneTests
         Assert.Equal(("Not available", Visibility.Visible), (Named<TextBlock>("make").Text, Named<TextBlock>("nomap").Visibility));
         Run("pivot 0", "tap load", "pivot 1");
         var map = Named<Microsoft.Phone.Controls.Maps.Map>("mapa");
-        Assert.Equal(("TestCam", "48.5", Visibility.Visible, 1), (Named<TextBlock>("make").Text, Named<TextBlock>("gpslatitude").Text, map.Visibility, map.Children.Count));
+        Assert.Equal(("TestCam", "-48.5", "-2.25", Visibility.Visible, 1), (Named<TextBlock>("make").Text, Named<TextBlock>("gpslatitude").Text, Named<TextBlock>("gpslongitude").Text, map.Visibility, map.Children.Count));
     }
 
     [Fact]
@@ -360,9 +365,14 @@ public class PhoneTests
     {
         Start("photo.jpg", "photo.jpg", "cancel", "ok");
         Run("open /PhotoView.xaml?id=1", "tap rotate", "back");
-        Assert.IsType<PhotoView>(Page);
+        var view = Assert.IsType<PhotoView>(Page);
         Run("back");
         Assert.IsType<PhotoEditPage>(Page);
+        foreach (Type events in new[] { typeof(CompositionTarget), typeof(Touch) })
+        {
+            var handlers = (Delegate)events.GetFields(BindingFlags.NonPublic | BindingFlags.Static).Single(f => typeof(Delegate).IsAssignableFrom(f.FieldType)).GetValue(null);
+            Assert.DoesNotContain(view, (handlers == null ? new Delegate[0] : handlers.GetInvocationList()).Select(d => d.Target));
+        }
     }
 
     [Fact]
