@@ -146,6 +146,7 @@ namespace System.Windows.Media.Imaging
                 sum = 1;
             int w = bmp.PixelWidth, h = bmp.PixelHeight;
             var result = new WriteableBitmap(w, h);
+            int[] source = bmp.Pixels, target = result.Pixels;
             for (int y = 0; y < h; y++)
             {
                 for (int x = 0; x < w; x++)
@@ -157,15 +158,15 @@ namespace System.Windows.Media.Imaging
                         for (int kx = 0; kx < kw; kx++)
                         {
                             int sx = Math.Min(w - 1, Math.Max(0, x + kx - kw / 2));
-                            int p = bmp.Pixels[sy * w + sx];
+                            int p = source[sy * w + sx];
                             int k = kernel[ky, kx];
                             r += ((p >> 16) & 0xFF) * k;
                             g += ((p >> 8) & 0xFF) * k;
                             b += (p & 0xFF) * k;
                         }
                     }
-                    int a = bmp.Pixels[y * w + x] >> 24 & 0xFF;
-                    result.Pixels[y * w + x] = Pack(a, r / sum, g / sum, b / sum);
+                    int a = source[y * w + x] >> 24 & 0xFF;
+                    target[y * w + x] = Pack(a, r / sum, g / sum, b / sum);
                 }
             }
             return result;
@@ -187,6 +188,7 @@ namespace System.Windows.Media.Imaging
             if (w == 0 || h == 0)
                 return result;
             double xs = (double)w / width, ys = (double)h / height;
+            int[] source = bmp.Pixels, target = result.Pixels;
             for (int y = 0; y < height; y++)
             {
                 double fy = Math.Max(0, (y + 0.5) * ys - 0.5);
@@ -197,8 +199,8 @@ namespace System.Windows.Media.Imaging
                     double fx = Math.Max(0, (x + 0.5) * xs - 0.5);
                     int x0 = Math.Min(w - 1, (int)fx), x1 = Math.Min(w - 1, x0 + 1);
                     double dx = fx - x0;
-                    int c00 = bmp.Pixels[y0 * w + x0], c10 = bmp.Pixels[y0 * w + x1];
-                    int c01 = bmp.Pixels[y1 * w + x0], c11 = bmp.Pixels[y1 * w + x1];
+                    int c00 = source[y0 * w + x0], c10 = source[y0 * w + x1];
+                    int c01 = source[y1 * w + x0], c11 = source[y1 * w + x1];
                     int pixel = 0;
                     for (int shift = 0; shift < 32; shift += 8)
                     {
@@ -206,7 +208,7 @@ namespace System.Windows.Media.Imaging
                         double bottom = (c01 >> shift & 0xFF) * (1 - dx) + (c11 >> shift & 0xFF) * dx;
                         pixel |= (int)Math.Round(top * (1 - dy) + bottom * dy) << shift;
                     }
-                    result.Pixels[y * width + x] = pixel;
+                    target[y * width + x] = pixel;
                 }
             }
             return result;
@@ -220,6 +222,7 @@ namespace System.Windows.Media.Imaging
             if (angle != 90 && angle != 180 && angle != 270)
                 return bmp.Clone();
             var result = angle == 180 ? new WriteableBitmap(w, h) : new WriteableBitmap(h, w);
+            int[] source = bmp.Pixels, turned = result.Pixels;
             for (int y = 0; y < h; y++)
             {
                 for (int x = 0; x < w; x++)
@@ -231,7 +234,7 @@ namespace System.Windows.Media.Imaging
                         target = (h - 1 - y) * w + (w - 1 - x);
                     else
                         target = (w - 1 - x) * h + y;
-                    result.Pixels[target] = bmp.Pixels[y * w + x];
+                    turned[target] = source[y * w + x];
                 }
             }
             return result;
