@@ -327,53 +327,13 @@ namespace PhotoLight
             }
         }
 
-        private PropertyChangedEventHandler propertyChanged;
-
-        /// <summary>
-        /// The add and remove accessors swap the delegate with compare-and-exchange and retry until
-        /// no other thread has changed it in between, so no lock is needed.
-        /// </summary>
-        public event PropertyChangedEventHandler PropertyChanged
-        {
-            add
-            {
-                PropertyChangedEventHandler current = this.propertyChanged;
-
-                PropertyChangedEventHandler previous;
-
-                do
-                {
-                    previous = current;
-
-                    PropertyChangedEventHandler combined = (PropertyChangedEventHandler)Delegate.Combine(previous, value);
-
-                    current = Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, combined, previous);
-                }
-                while (current != previous);
-            }
-            remove
-            {
-                PropertyChangedEventHandler current = this.propertyChanged;
-
-                PropertyChangedEventHandler previous;
-
-                do
-                {
-                    previous = current;
-
-                    PropertyChangedEventHandler removed = (PropertyChangedEventHandler)Delegate.Remove(previous, value);
-
-                    current = Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, removed, previous);
-                }
-                while (current != previous);
-            }
-        }
+        public event PropertyChangedEventHandler PropertyChanged;
 
         public void OnPropertyChanged(string name)
         {
             // Reads the handler once into a local, so a concurrent remove cannot empty it between
             // the null check and the call.
-            PropertyChangedEventHandler handler = this.propertyChanged;
+            PropertyChangedEventHandler handler = this.PropertyChanged;
             if (handler != null)
             {
                 handler(this, new PropertyChangedEventArgs(name));
