@@ -944,8 +944,6 @@ namespace PhotoLight
                         // null and takes the later branches.
                         if (backupBitmap != null && lastEdited > 0)
                         {
-                            FiltersEnum tmp = listOfFilters[listOfFilters.Count - 1];
-
                             Dispatcher.BeginInvoke(() =>
                             {
                                 listOfFilters.RemoveAt(listOfFilters.Count - 1);

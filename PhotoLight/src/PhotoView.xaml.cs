@@ -783,8 +783,8 @@ namespace PhotoLight
         {
             originalImageHeight = pm.GetBitmap().PixelHeight;
             originalImageWidth = pm.GetBitmap().PixelWidth;
-            widthRatio = (double)originalImageWidth / photo.ActualWidth;
-            heightRatio = (double)originalImageHeight / photo.ActualHeight;
+            widthRatio = originalImageWidth / photo.ActualWidth;
+            heightRatio = originalImageHeight / photo.ActualHeight;
             double xLeft = (double)rect.GetValue(Canvas.LeftProperty);
             double yLeft = (double)rect.GetValue(Canvas.TopProperty);
             var realX = (int)(xLeft * widthRatio);

@@ -99,7 +99,7 @@ namespace PhotoLight
             float div2 = 0;
 
             div1 = 400f / width;
-            div2 = 420f / (float)height;
+            div2 = 420f / height;
 
             if (div2 < div1)
             {
