@@ -192,7 +192,7 @@ namespace PhotoLight
         }
 
         //displays the native camera task, so the user can take a photo, which is subsequently loaded for editing too.
-        private void ShowVideoBrush()
+        private void ShowCamera()
         {
             try
             {
@@ -527,7 +527,7 @@ namespace PhotoLight
                 }
                 else if (id == "2")
                 {
-                    ShowVideoBrush();
+                    ShowCamera();
                 }
                 else if (id == "token")
                 {

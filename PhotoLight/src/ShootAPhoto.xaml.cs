@@ -77,7 +77,7 @@ namespace PhotoLight
         }
 
         /// <summary>
-        /// Effectue un rééchantillonage sur l'pour permettre de le manipuler plus facilement
+        /// Effectue un rééchantillonage sur l'image pour permettre de le manipuler plus facilement
         /// </summary>
         private void Analyze()
         {
@@ -86,8 +86,8 @@ namespace PhotoLight
             int width;
             int height;
 
-            width = this._originalBitmap.PixelWidth; // Largeur original de l'pour
-            height = this._originalBitmap.PixelHeight; // Hauteur original de l'pour
+            width = this._originalBitmap.PixelWidth; // Largeur original de l'image
+            height = this._originalBitmap.PixelHeight; // Hauteur original de l'image
 
             // Scales the working copy so it fits a 400 by 420 box with its aspect ratio kept, by
             // taking the smaller of the two factors. For example, 1600x1200 gives 0.25 and 0.35,
@@ -283,8 +283,8 @@ namespace PhotoLight
                         {
                             this._originalBitmap.SaveJpeg(stream, Width, Height, 0, 95);
                             double taille = stream.Length;
-                            double unMegaOctetEnOctet = 1024;
-                            Size = (taille / unMegaOctetEnOctet).ToString("F") + " KB";
+                            double unKiloOctetEnOctet = 1024;
+                            Size = (taille / unKiloOctetEnOctet).ToString("F") + " KB";
                         }
                         else
                         {
