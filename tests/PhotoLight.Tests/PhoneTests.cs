@@ -60,7 +60,7 @@ public class PhoneTests
     string Said { get { return output.ToString(); } }
 
     [Fact]
-    public void S1_StartPicksAPhotoAndOpensTheEditor()
+    public void StartPicksAPhotoAndOpensTheEditor()
     {
         Start("", "photo.jpg");
         Assert.IsType<MainPage>(Page);
@@ -71,7 +71,7 @@ public class PhoneTests
     }
 
     [Fact]
-    public void E1_EditorShowsThePhotoAndHonoursTheLeftHandSetting()
+    public void EditorShowsThePhotoAndHonoursTheLeftHandSetting()
     {
         Start("photo.jpg");
         Run("show");
@@ -86,7 +86,7 @@ public class PhoneTests
     }
 
     [Fact]
-    public void E2_PinchStaysWithinItsScaleAndDragWithinItsBounds()
+    public void PinchStaysWithinItsScaleAndDragWithinItsBounds()
     {
         Start("photo.jpg");
         var transform = (CompositeTransform)Named<Image>("LoadedImage").RenderTransform;
@@ -100,7 +100,7 @@ public class PhoneTests
     }
 
     [Fact]
-    public void E3_TurningLaysThePanelsOut()
+    public void TurningLaysThePanelsOut()
     {
         Start("photo.jpg");
         Run("turn landscaperight");
@@ -110,7 +110,7 @@ public class PhoneTests
     }
 
     [Fact]
-    public void E4_RotationReachesTheFullPhotoAndFourTurnsCancelOut()
+    public void RotationReachesTheFullPhotoAndFourTurnsCancelOut()
     {
         Start("photo.jpg");
         WriteableBitmap before = TheApp.globalImage;
@@ -122,7 +122,7 @@ public class PhoneTests
     }
 
     [Fact]
-    public void E5_QueuedFiltersReachTheFullPhotoInOrderOncePerBatch()
+    public void QueuedFiltersReachTheFullPhotoInOrderOncePerBatch()
     {
         Start("photo.jpg");
         WriteableBitmap before = TheApp.globalImage;
@@ -136,7 +136,7 @@ public class PhoneTests
     }
 
     [Fact]
-    public void E6_SlidersPreviewFromTheUnchangedPreview()
+    public void SlidersPreviewFromTheUnchangedPreview()
     {
         Start("photo.jpg");
         int[] preview = (int[])TheApp.SmallerBitmap.Pixels.Clone();
@@ -149,7 +149,7 @@ public class PhoneTests
     }
 
     [Fact]
-    public void E7_ResizeBySliderOrByATypedSide()
+    public void ResizeBySliderOrByATypedSide()
     {
         Start("photo.jpg");
         Run("tap resize", "slide ResizeSuperSlider 25", "show");
@@ -163,7 +163,7 @@ public class PhoneTests
     }
 
     [Fact]
-    public void E8_ApplyReplaysResizeRotationContrastBrightnessThenFilters()
+    public void ApplyReplaysResizeRotationContrastBrightnessThenFilters()
     {
         Start("photo.jpg");
         WriteableBitmap before = TheApp.globalImage;
@@ -177,7 +177,7 @@ public class PhoneTests
     }
 
     [Fact]
-    public void E9_UndoStepsBackFromTheQueueThenFromTheLastApply()
+    public void UndoStepsBackFromTheQueueThenFromTheLastApply()
     {
         Start("photo.jpg");
         WriteableBitmap before = TheApp.globalImage;
@@ -192,7 +192,7 @@ public class PhoneTests
     }
 
     [Fact]
-    public void E10_LoadAnotherPhotoAsksFirstWhenChangesAreUnsaved()
+    public void LoadAnotherPhotoAsksFirstWhenChangesAreUnsaved()
     {
         Start("photo.jpg", "cancel", "ok", "other.jpg");
         Run("tap grayscale", "tap load");
@@ -203,7 +203,7 @@ public class PhoneTests
     }
 
     [Fact]
-    public void E11_SaveWritesTheFullPhotoOrSaysItFailed()
+    public void SaveWritesTheFullPhotoOrSaysItFailed()
     {
         Start("photo.jpg");
         Run("tap save", "tap cancel");
@@ -221,7 +221,7 @@ public class PhoneTests
     }
 
     [Fact]
-    public void E12_CropCutsTheFramedRegionAndCancelRestores()
+    public void CropCutsTheFramedRegionAndCancelRestores()
     {
         Start("photo.jpg");
         Run("tap crop", "frame 1000 1000");
@@ -235,7 +235,7 @@ public class PhoneTests
     }
 
     [Fact]
-    public void E13_ExifPageShowsTheLoadedPhotosFields()
+    public void ExifPageShowsTheLoadedPhotosFields()
     {
         Start("gps.jpg");
         Run("tap exif", "show");
@@ -247,7 +247,7 @@ public class PhoneTests
     }
 
     [Fact]
-    public void E14_BackClosesThePromptThenAsksAboutUnsavedChanges()
+    public void BackClosesThePromptThenAsksAboutUnsavedChanges()
     {
         Start("photo.jpg", "cancel", "ok");
         Run("tap save", "back");
@@ -260,7 +260,7 @@ public class PhoneTests
     }
 
     [Fact]
-    public void E15_TheMenuHidesThePanelsAndBringsTheToolsBack()
+    public void TheMenuHidesThePanelsAndBringsTheToolsBack()
     {
         Start("photo.jpg");
         Run("tap contrast", "menu open");
@@ -272,7 +272,7 @@ public class PhoneTests
     PhotoManager Manager { get { return (PhotoManager)Named<Grid>("imageCanvas").DataContext; } }
 
     [Fact]
-    public void V1_PhotoViewOpensFromTheLibraryCameraOrToken()
+    public void PhotoViewOpensFromTheLibraryCameraOrToken()
     {
         Start("photo.jpg", "", "gps.jpg", "photo.jpg");
         Run("open /PhotoView.xaml?id=1");
@@ -288,7 +288,7 @@ public class PhoneTests
     }
 
     [Fact]
-    public void V2_AppBarFiltersChangeThePhoto()
+    public void AppBarFiltersChangeThePhoto()
     {
         Start("photo.jpg", "photo.jpg");
         Run("open /PhotoView.xaml?id=1", "tap rotate", "tap grayscale");
@@ -304,7 +304,7 @@ public class PhoneTests
     }
 
     [Fact]
-    public void V3_ApplyResizesCropsAndAdjustsByTheSlidersMoves()
+    public void ApplyResizesCropsAndAdjustsByTheSlidersMoves()
     {
         Start("photo.jpg", "photo.jpg");
         Run("open /PhotoView.xaml?id=1", "slide Dimensions 50", "tap apply");
@@ -318,7 +318,7 @@ public class PhoneTests
     }
 
     [Fact]
-    public void V4_UndoGoesThreeStepsBackButNotAfterASave()
+    public void UndoGoesThreeStepsBackButNotAfterASave()
     {
         Start("photo.jpg", "photo.jpg");
         Run("open /PhotoView.xaml?id=1", "tap rotate", "tap rotate", "tap rotate", "tap rotate", "tap undo", "tap undo", "tap undo");
@@ -328,7 +328,7 @@ public class PhoneTests
     }
 
     [Fact]
-    public void V5_CalculateGivesTheResizedPhotosSize()
+    public void CalculateGivesTheResizedPhotosSize()
     {
         Start("photo.jpg", "photo.jpg");
         Run("open /PhotoView.xaml?id=1", "slide Dimensions 50", "tap calculate size");
@@ -338,7 +338,7 @@ public class PhoneTests
     }
 
     [Fact]
-    public void V6_SaveWritesThePhotoAndUpdatesTheTileOrAsksForAnotherName()
+    public void SaveWritesThePhotoAndUpdatesTheTileOrAsksForAnotherName()
     {
         Start("photo.jpg", "photo.jpg");
         Run("open /PhotoView.xaml?id=1", "tap save", "second");
@@ -350,7 +350,7 @@ public class PhoneTests
     }
 
     [Fact]
-    public void V7_ExifPageShowsEachFieldAndAMapPinForGps()
+    public void ExifPageShowsEachFieldAndAMapPinForGps()
     {
         Start("photo.jpg", "photo.jpg", "gps.jpg");
         Run("open /PhotoView.xaml?id=1", "pivot 1");
@@ -361,7 +361,7 @@ public class PhoneTests
     }
 
     [Fact]
-    public void V8_BackWithUnsavedChangesAsksFirst()
+    public void BackWithUnsavedChangesAsksFirst()
     {
         Start("photo.jpg", "photo.jpg", "cancel", "ok");
         Run("open /PhotoView.xaml?id=1", "tap rotate", "back");
@@ -376,7 +376,7 @@ public class PhoneTests
     }
 
     [Fact]
-    public void V9_AppBarOnTheFirstPivotPageAndThePivotLockedWhileDragging()
+    public void AppBarOnTheFirstPivotPageAndThePivotLockedWhileDragging()
     {
         Start("photo.jpg", "photo.jpg");
         Run("open /PhotoView.xaml?id=1", "pivot 1");
